@@ -9,6 +9,7 @@ namespace Padding_remover.Tests
 {
     public class Pipe_tests
     {
+        // A plain test that blocks on the client's task: as an async test it hung under Mono.
         [Fact]
         public void Server_and_client_exchange_versions_and_packets()
         {
