@@ -371,6 +371,7 @@ namespace Padding_remover
             // top of it.
             e.DrawBackground();
             e.Graphics.DrawString(item, font, brush, new_x, new_y);
+            brush.Dispose();
         }
 
     }

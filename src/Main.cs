@@ -35,6 +35,9 @@ namespace Padding_remover
         /// </summary>
         private bool Cut_off(string image_path, byte reduce_transparent)
         {
+            Bitmap in_image = null;
+            Bitmap out_image = null;
+
             try
             {
                 // Int32.MinValue marks a bound that has not been found yet.
@@ -46,8 +49,7 @@ namespace Padding_remover
                 int properties_height = 0;
                 int out_width = 0;
                 int out_height = 0;
-                Bitmap in_image = new Bitmap(image_path);
-                Bitmap out_image = null;
+                in_image = new Bitmap(image_path);
 
                 properties_width = in_image.Width;
                 properties_height = in_image.Height;
@@ -56,6 +58,7 @@ namespace Padding_remover
                 if (in_image.Width < 3)
                 {
                     log.Add(image_path + "..." + properties_width.ToString() + "x" + properties_height.ToString() + " : Skipped because it's too small.", Log.Level.WARN);
+                    in_image.Dispose();
                     return false;
                 }
 
@@ -167,6 +170,15 @@ namespace Padding_remover
             }
             catch (Exception e)
             {
+                // Releases an image left open, so its file is unlocked. A second Dispose does nothing.
+                if (in_image != null)
+                {
+                    in_image.Dispose();
+                }
+                if (out_image != null)
+                {
+                    out_image.Dispose();
+                }
                 log.Add(image_path + "...An exception occured : " + e, Log.Level.ERROR);
                 return false;
             }

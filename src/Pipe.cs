@@ -1,6 +1,7 @@
 using System;
 using System.IO.Pipes;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 
 namespace Padding_remover
 {
@@ -33,6 +34,14 @@ namespace Padding_remover
 
         // Log
         private Log log = null;
+
+        // A wait or read still pending when a call timed out, and the bytes of the packet read so
+        // far, which the next call on this end takes up again
+        private Task listen_task = null;
+        private Task<int> rx_task = null;
+        private byte[] rx_buffer = null;
+        private int rx_read_bytes = 0;
+        private UInt32 rx_payload_length = 0;
 
         // Exception codes
         public readonly byte DEF_PIPE_HEADER_LENGTH = sizeof(byte) + sizeof(uint);
@@ -123,14 +132,15 @@ namespace Padding_remover
                     }
                     else
                     {
-                        // Asynchronous function
-                        server_socket.WaitForConnectionAsync();
+                        // Asynchronous function. A wait left pending by a timed-out call is taken up
+                        // again rather than started a second time on the same stream.
+                        listen_task = listen_task ?? server_socket.WaitForConnectionAsync();
                         // With timeout_ms of 0, the loop body still runs once, so an already
                         // connected pipe still succeeds.
                         do
                         {
-                            // Connected?
-                            if (server_socket.IsConnected)
+                            // Connected or failed?
+                            if (listen_task.IsCompleted)
                             {
                                 break;
                             }
@@ -140,15 +150,21 @@ namespace Padding_remover
                         } while (stop_time_of_retry.AddMilliseconds(timeout_ms) > DateTime.Now);
 
                         // Listen error
-                        if (server_socket.IsConnected == false)
+                        if (listen_task.IsCompleted == false)
                         {
                             // Timing out returns false without logging, matching Connect.
                             return false;
                         }
+
+                        // A failed wait throws here, so it is logged below and not taken for a
+                        // timeout.
+                        listen_task.GetAwaiter().GetResult();
+                        listen_task = null;
                     }
                 }
                 catch (Exception e)
                 {
+                    listen_task = null;
                     detailed_error_msg = e.Message;
                     goto error;
                 }
@@ -279,26 +295,36 @@ namespace Padding_remover
             {
                 // The fixed 256-byte buffer limits a packet to 251 payload bytes. A longer packet
                 // fills the buffer, and each later Read gets a count of 0, so the call ends in a
-                // timeout rather than a "too long" error.
-                buffer = new byte[256];
+                // timeout rather than a "too long" error. A call that timed out left its bytes and
+                // its pending read for this one.
+                buffer = rx_buffer ?? new byte[256];
+                read_bytes = rx_read_bytes;
+                rx_buffer = null;
+                rx_read_bytes = 0;
 
                 // RX data
                 try
                 {
-                    UInt32 rx_payload_length = 0;
-                    // The body runs at least once, so a timeout_ms of 0 still performs one read.
-                    // Read blocks until data arrives, so the deadline is checked only between
-                    // reads and the wait can exceed timeout_ms.
+                    // The body runs at least once, so a timeout_ms of 0 still takes up data that
+                    // has arrived. A read is waited for until the deadline only; one still pending
+                    // then is kept for the next call.
                     do
                     {
-                        // RX data and store
+                        // RX data and store, up to the end of this packet only, so that the bytes of
+                        // the next one stay in the pipe
+                        int packet_end = (read_bytes < DEF_PIPE_HEADER_LENGTH) ? DEF_PIPE_HEADER_LENGTH : (int)Math.Min(rx_payload_length + DEF_PIPE_HEADER_LENGTH, (UInt32)buffer.Length);
                         if (server_socket != null)
                         {
-                            read_bytes += server_socket.Read(buffer, read_bytes, buffer.Length - read_bytes);
+                            rx_task = rx_task ?? Start_read(server_socket, buffer, read_bytes, packet_end - read_bytes);
                         }
                         else if (client_socket != null)
                         {
-                            read_bytes += client_socket.Read(buffer, read_bytes, buffer.Length - read_bytes);
+                            rx_task = rx_task ?? Start_read(client_socket, buffer, read_bytes, packet_end - read_bytes);
+                        }
+                        if (Task.WaitAny(new Task[] { rx_task }, Math.Max(0, (int)(stop_time_of_retry.AddMilliseconds(timeout_ms) - DateTime.Now).TotalMilliseconds)) == 0)
+                        {
+                            read_bytes += rx_task.GetAwaiter().GetResult();
+                            rx_task = null;
                         }
 
                         // Receive complete?
@@ -351,11 +377,14 @@ namespace Padding_remover
                     {
                         // A timeout returns false without logging, unlike an exception or an
                         // oversized packet.
+                        rx_buffer = buffer;
+                        rx_read_bytes = read_bytes;
                         return false;
                     }
                 }
                 catch (Exception e)
                 {
+                    rx_task = null;
                     detailed_error_msg = e.Message;
                     goto error;
                 }
@@ -366,6 +395,13 @@ namespace Padding_remover
             error:
             Pipe_log(Get_function_name(), Pipe_make_error("Failed!!!!!", DEF_PIPE_RECEIVE_ERROR, detailed_error_msg), Log.Level.ERROR);
             return false;
+        }
+
+        // A blocking read on a thread of its own, so that waiting for it can time out without
+        // needing a free thread-pool thread
+        private Task<int> Start_read(PipeStream socket, byte[] buffer, int offset, int count)
+        {
+            return Task.Factory.StartNew(() => socket.Read(buffer, offset, count), TaskCreationOptions.LongRunning);
         }
 
         // Close
@@ -382,6 +418,12 @@ namespace Padding_remover
                 }
                 server_socket.Close();
             }
+
+            // What a timed-out call left pending on this end ends with it
+            listen_task = null;
+            rx_task = null;
+            rx_buffer = null;
+            rx_read_bytes = 0;
         }
         public void Close(NamedPipeClientStream client_socket)
         {
@@ -389,6 +431,9 @@ namespace Padding_remover
             {
                 client_socket.Close();
             }
+            rx_task = null;
+            rx_buffer = null;
+            rx_read_bytes = 0;
         }
 
         // Exchange version

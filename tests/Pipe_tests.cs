@@ -16,8 +16,10 @@ namespace Padding_remover.Tests
             string name = "Padding_remover_" + Guid.NewGuid().ToString("N");
             ListBox server_entries = new ListBox();
             ListBox client_entries = new ListBox();
-            Pipe server = new Pipe(new Log(new Control(), server_entries, null, null, null, null));
-            Pipe client = new Pipe(new Log(new Control(), client_entries, null, null, null, null));
+            // DEBUG unchecked, as at the program's start: logging each packet from these threads
+            // would take part of the 50 ms that Exchange_version waits for the other end.
+            Pipe server = new Pipe(new Log(new Control(), server_entries, null, null, null, new CheckBox()));
+            Pipe client = new Pipe(new Log(new Control(), client_entries, null, null, null, new CheckBox()));
 
             using (NamedPipeServerStream server_socket = new NamedPipeServerStream(name))
             using (NamedPipeClientStream client_socket = new NamedPipeClientStream(name))
@@ -56,6 +58,40 @@ namespace Padding_remover.Tests
                 client.Close(client_socket);
                 Assert.False(server_socket.IsConnected);
                 Assert.False(client_socket.IsConnected);
+            }
+        }
+
+        [Fact]
+        public void Timed_out_calls_are_taken_up_again_and_back_to_back_packets_stay_apart()
+        {
+            string name = "Padding_remover_" + Guid.NewGuid().ToString("N");
+            Pipe server = new Pipe(null);
+            Pipe client = new Pipe(null);
+            Pipe.Packet_type type = Pipe.Packet_type.NAK;
+            uint payload_length = 0;
+            byte[] buffer = null;
+
+            using (NamedPipeServerStream server_socket = new NamedPipeServerStream(name))
+            using (NamedPipeClientStream client_socket = new NamedPipeClientStream(name))
+            {
+                Assert.False(server.Listen(server_socket, 10));
+                Assert.True(client.Connect(client_socket, 1000));
+                Assert.True(server.Listen(server_socket, 1000));
+
+                Assert.True(client.Send_packet(Pipe.Packet_type.PING, 1, new byte[] { 7 }, client_socket));
+                Assert.True(client.Send_packet(Pipe.Packet_type.USER_DATA, 2, new byte[] { 8, 9 }, client_socket));
+                Assert.True(server.Receive_packet(ref type, ref payload_length, ref buffer, server_socket, 1000));
+                Assert.Equal(Pipe.Packet_type.PING, type);
+                Assert.Equal(new byte[] { 7 }, buffer.Skip(5).Take((int)payload_length));
+                Assert.True(server.Receive_packet(ref type, ref payload_length, ref buffer, server_socket, 1000));
+                Assert.Equal(Pipe.Packet_type.USER_DATA, type);
+                Assert.Equal(new byte[] { 8, 9 }, buffer.Skip(5).Take((int)payload_length));
+
+                // Nothing sent: the call times out, and its pending read gets the next packet.
+                Assert.False(server.Receive_packet(ref type, ref payload_length, ref buffer, server_socket, 50));
+                Assert.True(client.Send_packet(Pipe.Packet_type.DISCONNECT, 0, null, client_socket));
+                Assert.True(server.Receive_packet(ref type, ref payload_length, ref buffer, server_socket, 1000));
+                Assert.Equal(Pipe.Packet_type.DISCONNECT, type);
             }
         }
 
