@@ -12,7 +12,7 @@ namespace Padding_remover
         /// </summary>
         public const int DEF_APP_VER = 1;
         public readonly string DEF_APP_NAME = "Padding_remover";
-        public readonly string DEF_APP_VER_STRING = "v" + (0).ToString() + "." + (0).ToString() + "." + (1).ToString() + "";
+        public readonly string DEF_APP_VER_STRING = "v0.0.1";
 
         private Log log = null;
 
@@ -45,19 +45,19 @@ namespace Padding_remover
                 int end = Int32.MinValue;
                 int x = 0;
                 int out_x = 1;
-                int properties_width = 0;
-                int properties_height = 0;
+                int in_width = 0;
+                int in_height = 0;
                 int out_width = 0;
                 int out_height = 0;
                 in_image = new Bitmap(image_path);
 
-                properties_width = in_image.Width;
-                properties_height = in_image.Height;
+                in_width = in_image.Width;
+                in_height = in_image.Height;
 
                 // Images narrower than 3 pixels are left untouched and reported as skipped.
                 if (in_image.Width < 3)
                 {
-                    log.Add(image_path + "..." + properties_width.ToString() + "x" + properties_height.ToString() + " : Skipped because it's too small.", Log.Level.WARN);
+                    log.Add(image_path + "..." + in_width.ToString() + "x" + in_height.ToString() + " : Skipped because it's too small.", Log.Level.WARN);
                     in_image.Dispose();
                     return false;
                 }
@@ -113,7 +113,7 @@ namespace Padding_remover
 
                 // Example: content in columns 5..14 gives a width of 10 + 2 = 12, with the content
                 // at columns 1..10.
-                out_image = new Bitmap((end - start + 1) + (1 * 2), in_image.Height);
+                out_image = new Bitmap((end - start + 1) + 2, in_image.Height);
 
                 for (int out_x1 = 0; out_x1 < out_image.Width; out_x1++)
                 {
@@ -130,8 +130,7 @@ namespace Padding_remover
                 {
                     for (int out_y = 0; out_y < in_image.Height; out_y++)
                     {
-                        byte a1 = 0;
-                        Color t = Color.Transparent;
+                        byte alpha = 0;
 
                         // Fully transparent pixels stay at alpha 0 while their RGB is copied. Only
                         // visible pixels get the boost, e.g. 200 + 63 becomes 255.
@@ -139,16 +138,15 @@ namespace Padding_remover
                         {
                             if ((in_image.GetPixel(x, out_y).A + reduce_transparent) > 255)
                             {
-                                a1 = 255;
+                                alpha = 255;
                             }
                             else
                             {
-                                a1 = (byte)(in_image.GetPixel(x, out_y).A + reduce_transparent);
+                                alpha = (byte)(in_image.GetPixel(x, out_y).A + reduce_transparent);
                             }
                         }
 
-                        t = Color.FromArgb(a1, in_image.GetPixel(x, out_y).R, in_image.GetPixel(x, out_y).G, in_image.GetPixel(x, out_y).B);
-                        out_image.SetPixel(out_x, out_y, t);
+                        out_image.SetPixel(out_x, out_y, Color.FromArgb(alpha, in_image.GetPixel(x, out_y).R, in_image.GetPixel(x, out_y).G, in_image.GetPixel(x, out_y).B));
                     }
 
                     x++;
@@ -164,7 +162,7 @@ namespace Padding_remover
                 out_image.Save(image_path, System.Drawing.Imaging.ImageFormat.Png);
                 out_image.Dispose();
 
-                log.Add(image_path + "..." + properties_width.ToString() + "x" + properties_height.ToString() + "->" + out_width.ToString() + "x" + out_height.ToString() + " : Success.", Log.Level.DEBUG);
+                log.Add(image_path + "..." + in_width.ToString() + "x" + in_height.ToString() + "->" + out_width.ToString() + "x" + out_height.ToString() + " : Success.", Log.Level.DEBUG);
 
                 return true;
             }
@@ -258,7 +256,7 @@ namespace Padding_remover
             {
                 // The numeric box is limited to 0..255, so the cast to byte cannot overflow.
                 byte reduce_transparent = (byte)Reduce_transparent_numbox.Value;
-                UInt32 combination = 0;
+                UInt32 pending_progress = 0;
                 UInt32 success_count = 0;
                 UInt32 failure_count = 0;
                 string[] file_strs = file_dialog.FileNames;
@@ -277,20 +275,20 @@ namespace Padding_remover
                         failure_count++;
                     }
 
-                    combination++;
+                    pending_progress++;
 
                     // Advances the progress bar and pumps messages only every 16 files, to limit
                     // repaint cost. The final partial batch is added after the loop, so Value ends
                     // exactly at Maximum.
-                    if (combination >= 16)
+                    if (pending_progress >= 16)
                     {
-                        Progress_bar.Value += (int)combination;
-                        combination = 0;
+                        Progress_bar.Value += (int)pending_progress;
+                        pending_progress = 0;
                         Application.DoEvents();
                     }
                 }
 
-                Progress_bar.Value += (int)combination;
+                Progress_bar.Value += (int)pending_progress;
 
                 log.Add("Proceeded " + (success_count + failure_count).ToString() + " file(s), success " + success_count.ToString() + ", failure/skip " + failure_count.ToString() + "!!!!!", Log.Level.INFO);
             }
