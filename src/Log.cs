@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace Padding_remover
@@ -286,11 +285,8 @@ namespace Padding_remover
         private void Draw_item_handler(object sender, DrawItemEventArgs e)
         {
             bool selected = false;
-            float new_x = 0.0F;
-            float new_y = 0.0F;
             string item = null;
             SolidBrush brush = null;
-            Font font = null;
             Color color = list_box.ForeColor;
 
 
@@ -364,13 +360,10 @@ namespace Padding_remover
             }
 
             brush = new SolidBrush(color);
-            font = list_box.Font;
-            new_x = e.Bounds.Left;
-            new_y = e.Bounds.Top;
             // Paints the background first, including the selection highlight, so the text lands on
             // top of it.
             e.DrawBackground();
-            e.Graphics.DrawString(item, font, brush, new_x, new_y);
+            e.Graphics.DrawString(item, list_box.Font, brush, e.Bounds.Left, e.Bounds.Top);
             brush.Dispose();
         }
 
