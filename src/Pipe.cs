@@ -43,8 +43,8 @@ namespace Padding_remover
         private int rx_read_bytes = 0;
         private UInt32 rx_payload_length = 0;
 
-        // Exception codes
         public readonly byte DEF_PIPE_HEADER_LENGTH = sizeof(byte) + sizeof(uint);
+        // Exception codes
         /// <summary>
         /// These codes are only passed to Log.Make_error as error identifiers; no method throws
         /// them or returns them.
@@ -246,7 +246,7 @@ namespace Padding_remover
                         // are not split across separate calls.
                         server_socket.Write(data, 0, data.Length);
                     }
-                    else if ((client_socket != null))
+                    else if (client_socket != null)
                     {
                         client_socket.Write(data, 0, data.Length);
                     }
@@ -483,9 +483,9 @@ namespace Padding_remover
         }
         public bool Exchange_version(NamedPipeClientStream client_socket)
         {
-            byte[] server_version = { 1, 0, 0 };
-            byte[] client_version = null;
-            UInt32 client_version_length = 0;
+            byte[] client_version = { 1, 0, 0 };
+            byte[] server_version = null;
+            UInt32 server_version_length = 0;
             Packet_type type = Packet_type.NAK;
             string detailed_error_msg = "";
 
@@ -496,24 +496,24 @@ namespace Padding_remover
             else
             {
                 // Exchange version
-                if (Receive_packet(ref type, ref client_version_length, ref client_version, client_socket, 50))
+                if (Receive_packet(ref type, ref server_version_length, ref server_version, client_socket, 50))
                 {
                     if (type != Packet_type.EXCHANGE_VERSION)
                     {
                         detailed_error_msg = "Received : " + type.ToString() + ", Expected : " + Packet_type.EXCHANGE_VERSION.ToString();
                     }
-                    else if (Send_packet(Packet_type.EXCHANGE_VERSION_ACK, (UInt32)server_version.Length, server_version, client_socket))
+                    else if (Send_packet(Packet_type.EXCHANGE_VERSION_ACK, (UInt32)client_version.Length, client_version, client_socket))
                     {
                         // A false from Receive_packet or Send_packet leaves the detail text empty
                         // here; the failure is still logged below.
-                        if (client_version_length != server_version.Length)
+                        if (server_version_length != client_version.Length)
                         {
-                            detailed_error_msg = "Invalid packet length : " + client_version_length.ToString() + ", Expected : " + server_version.Length.ToString();
+                            detailed_error_msg = "Invalid packet length : " + server_version_length.ToString() + ", Expected : " + client_version.Length.ToString();
                         }
                         else
                         {
                             // Show version
-                            Show_version(client_version, DEF_PIPE_HEADER_LENGTH, server_version, 0, (UInt32)server_version.Length);
+                            Show_version(server_version, DEF_PIPE_HEADER_LENGTH, client_version, 0, (UInt32)client_version.Length);
 
                             // Exchange version completed!!
                             return true;
@@ -584,7 +584,6 @@ namespace Padding_remover
             }
 
             log.Add(function_name + " : " + data, level);
-            return;
         }
 
         /// <summary>
